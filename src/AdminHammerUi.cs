@@ -3,7 +3,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using J = Elrivia.CraftingChest.ElriviaLook;
+using J = Elrivia.ElriviaLook;
 
 namespace Elrivia.AdminHammer;
 

@@ -603,13 +603,13 @@ namespace Elrivia.AdminHammer
       foreach (var g in Modifiers.Sliders)
       {
         var row = WorldRow(view, g.Name, g.Tip, x, y, w);
-        var labels = g.Settings.Select(t => t.text).ToArray();
+        var labels = g.Settings.Select(t => t.Name).ToArray();
         float sw = SegW(labels);
         var slider = g;
         Seg(row, w - 14f - sw, 17f, labels, Modifiers.Active(g, active), i =>
         {
           Modifiers.Apply(slider, i);
-          Flash(slider.Name + ": " + slider.Settings[i].text);
+          Flash(slider.Name + ": " + slider.Settings[i].Name);
           // Flash has already repainted with the old reading. The delayed repaint reads the world
           // again through Modifiers.Current().
           Later(PaintWorld);
