@@ -60,7 +60,8 @@ namespace UnityEngine
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     {
-                        if (!f.IsNotSerialized) f.SetValue(to, Copy(f.GetValue(from), map));
+                        var v = f.GetValue(from);
+                        if (!f.IsNotSerialized && Serialized(v)) f.SetValue(to, Copy(v, map));
                     }
                 }
             }
@@ -89,6 +90,10 @@ namespace UnityEngine
             }
             return go;
         }
+
+        // what Unity's serialisation carries over; any other field keeps the copy's own fresh value
+        private static bool Serialized(object v) => v == null || v is Object || v is string || v is IList || v.GetType().IsValueType ||
+            (v.GetType().IsSerializable && v.GetType().Assembly != typeof(object).Assembly);
 
         private static object Copy(object v, Dictionary<Object, Object> map)
         {
