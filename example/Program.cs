@@ -34,6 +34,8 @@ while ((line = Out.ReadLine()) != null)
         case "dclick":
             var button = words[0] == "rclick" ? 1 : 0;
             if (rest.Length == 0) Host.Click(Host.Crosshair, button);
+            // @X,Y: a screen position, for what shows no text (the switches)
+            else if (rest.StartsWith("@")) Host.Click(new Vector2(float.Parse(rest.Substring(1).Split(',')[0]), float.Parse(rest.Split(',')[1])), button);
             else if (!Host.Click(rest, button, words[0] == "dclick")) Out.WriteLine($"nothing on screen shows \"{rest}\"");
             break;
         case "aim":
@@ -63,7 +65,7 @@ while ((line = Out.ReadLine()) != null)
             foreach (var row in World.Describe()) Out.WriteLine("  " + row);
             continue;
         default:
-            Out.WriteLine("commands: key K, click|rclick|dclick [TEXT], aim X Z, scroll N, type TEXT, console LINE, chat LINE, equip PREFAB, unequip, frames N, screen, world, quit");
+            Out.WriteLine("commands: key K, click|rclick|dclick [TEXT|@X,Y], aim X Z, scroll N, type TEXT, console LINE, chat LINE, equip PREFAB, unequip, frames N, screen, world, quit");
             continue;
     }
     Host.Frames(Settle);
