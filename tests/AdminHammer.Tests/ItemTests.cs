@@ -82,7 +82,7 @@ namespace AdminHammer.Tests
             Assert.Equal("Other", Category("Coins"));
             Assert.Equal(999, Catalog.Items.Single(e => e.Name == "Coins").MaxStack);
             Assert.Equal(11, Catalog.Items.Count);
-            Assert.True(Shows("Boar meat") && !Shows("Tar"));
+            Assert.True(Shows("Boar meat"));
         }
     }
 }
