@@ -23,6 +23,7 @@ namespace AdminHammer.Tests
             // the plug-in's own statics live as long as the game process; each test is a new one
             foreach (var list in new System.Collections.IList[] { Catalog.Creatures, Catalog.Items, Modifiers.Sliders, Modifiers.Toggles, AdminHammerApi.Tabs }) list.Clear();
             typeof(Catalog).GetField("_built", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            AdminHammerApi.TargetChanged = null;
         }
 
         protected static Plugin LoadPlugin() => (Plugin)Host.Load(typeof(Plugin));
