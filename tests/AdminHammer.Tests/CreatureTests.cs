@@ -39,10 +39,10 @@ namespace AdminHammer.Tests
             Assert.True(Shows("Boar") && !Shows("Neck"));
 
             Click("Search creatures");
-            Host.Type("eik");
-            Assert.True(Shows("Eikthyr") && !Shows("Boar"));
+            Host.Type("_p");
+            Assert.True(Shows("Poisoned skeleton") && !Shows("Boar"));
             Host.Type("zz");
-            Assert.True(Shows("Nothing matches \"eikzz\". Try a shorter name."));
+            Assert.True(Shows("Nothing matches \"_pzz\". Try a shorter name."));
         }
 
         [Fact]
