@@ -104,9 +104,12 @@ namespace StandIn
             return true;
         }
 
-        // the texts on screen with where their letters lie, in drawing order
-        public static List<(string Text, Rect Rect)> Screen() =>
-            Graphic.Drawn().OfType<TMP_Text>().Where(t => !string.IsNullOrEmpty(t.text)).Select(t => (t.text, t.Inked())).ToList();
+        // the texts on screen with where their letters lie, in drawing order; an element that takes
+        // clicks but shows no text (a switch) is listed by its name in brackets
+        public static List<(string Text, Rect Rect)> Screen() => Graphic.Drawn().Select(g =>
+            g is TMP_Text t ? (t.text, t.Inked()) :
+            g.gameObject.GetComponents<IPointerClickHandler>().Any() && !g.gameObject.GetComponentsInChildren<TMP_Text>(false).Any(t => t.text.Length > 0)
+                ? ("[" + g.name + "]", g.rectTransform.ScreenRect()) : (null, default)).Where(s => !string.IsNullOrEmpty(s.Item1)).ToList();
 
         // the topmost element showing exactly the text, else one that contains it; one that takes clicks first
         public static Vector2? Find(string text)

@@ -71,8 +71,7 @@ namespace AdminHammer.Tests
             Chat.instance.SendText("/adminhammer");
             Click("3");
             Click("2★");
-            var tamed = At("Tamed");
-            Host.Click(new Vector2(tamed.x + tamed.width + 27f, tamed.center.y));
+            Host.Click(At("[Switch]").center);
             Assert.True(Shows("Yes"));
             Click("Boar");
             Assert.False(Panel.Open);

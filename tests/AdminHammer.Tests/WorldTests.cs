@@ -49,8 +49,8 @@ namespace AdminHammer.Tests
             StandIn.Host.Key(KeyCode.Insert);
             Assert.True(Chosen("Normal") && !Chosen("Easy"));
 
-            var rule = StandIn.Host.Screen().First(s => s.Text == "No build cost").Rect;
-            var toggle = new Vector2(rule.x + 1017f, rule.y);
+            // the first switch is No build cost's
+            var toggle = StandIn.Host.Screen().First(s => s.Text == "[Switch]").Rect.center;
             StandIn.Host.Click(toggle);
             Assert.Contains("nobuildcost", Keys);
             Assert.True(Shows("No build cost: on"));
