@@ -302,15 +302,16 @@ namespace Jotunn.Managers
         }
 
         // as the game loads its databases, the added items go in with its own
-        internal void Register(ObjectDB db, ZNetScene zns)
+        internal void Register(ObjectDB db)
         {
             foreach (var item in _items)
             {
                 db.m_items.Add(item.ItemPrefab);
-                zns.m_prefabs.Add(item.ItemPrefab);
                 if (item.Recipe?.Recipe != null) db.m_recipes.Add(item.Recipe.Recipe);
             }
         }
+
+        internal void Register(ZNetScene zns) => zns.m_prefabs.AddRange(_items.Select(i => i.ItemPrefab));
 
         internal static void Reset() => Instance = new ItemManager();
     }

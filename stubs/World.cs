@@ -184,16 +184,17 @@ namespace StandIn
             Make<Chat>("Chat");
 
             var game = Prefabs._children.Select(t => t.gameObject).ToList();
-            var db = new GameObject("_ObjectDB");
-            db.SetActive(false);
-            db.AddComponent<ObjectDB>().m_items.AddRange(game.Where(g => g.GetComponent<ItemDrop>()));
-            var zns = new GameObject("_ZNetScene");
-            zns.SetActive(false);
-            zns.AddComponent<ZNetScene>().m_prefabs.AddRange(game.Where(g => !g.name.StartsWith("_")));
             PrefabManager.VanillaPrefabsReady();
-            ItemManager.Instance.Register(db.GetComponent<ObjectDB>(), zns.GetComponent<ZNetScene>());
-            db.SetActive(true);
-            zns.SetActive(true);
+            Make<ObjectDB>("_ObjectDB", db =>
+            {
+                db.m_items.AddRange(game.Where(g => g.GetComponent<ItemDrop>()));
+                ItemManager.Instance.Register(db);
+            });
+            Make<ZNetScene>("_ZNetScene", zns =>
+            {
+                zns.m_prefabs.AddRange(game.Where(g => !g.name.StartsWith("_")));
+                ItemManager.Instance.Register(zns);
+            });
 
             var hud = Make<Hud>("Hud", h =>
             {
