@@ -49,7 +49,6 @@ namespace AdminHammer.Tests
         {
             // an exception in a frame is printed, as the engine logs it, and fails the test
             Assert.DoesNotContain(Host.Printed, l => l.StartsWith("[Error]"));
-            Host.Start(ConfigDir);
             if (Directory.Exists(ConfigDir)) Directory.Delete(ConfigDir, true);
         }
     }
