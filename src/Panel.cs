@@ -164,12 +164,13 @@ namespace Elrivia.AdminHammer
         PaintGrid();
       }
 
-      // The status line clears 2.6 s after the last Flash. Only the spawning tabs repaint for
-      // this.
+      // The status line clears 2.6 s after the last Flash. The spawning tabs and add-on tabs
+      // repaint for this.
       if (_status.Length > 0 && Time.unscaledTime > _statusUntil)
       {
         _status = "";
         if (Ext == null && Ours != Tab.World) PaintInspector();
+        else if (Ext != null) PaintFoot();
       }
 
       // The isFocused check stops a typed '/' from re-activating the field. _search is null on
@@ -186,6 +187,8 @@ namespace Elrivia.AdminHammer
       // World has no inspector, so it repaints the whole world page to show the status.
       if (Ext == null && Ours != Tab.World) PaintInspector();
       else if (Ours == Tab.World && Ext == null) PaintWorld();
+      // An add-on tab shows it in the footer.
+      else PaintFoot();
     }
 
     internal Transform Root => _root;
@@ -655,6 +658,8 @@ namespace Elrivia.AdminHammer
       {
         try { Ext.Footer?.Invoke(_foot); }
         catch (Exception e) { Log.Warn($"tab {Ext.Name}: {e}"); }
+        // The add-on's hints start at the left, so the status line sits right, before the note.
+        if (_status.Length > 0) Text(_foot, _status, "medium", 12f, C("accent"), W - 632f, 0f, 300f, h, TextAlignmentOptions.MidlineRight);
       }
       else if (Ours == Tab.Creatures)
       {

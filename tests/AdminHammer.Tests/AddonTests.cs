@@ -57,10 +57,18 @@ namespace AdminHammer.Tests
         [Fact]
         public void StatusGoesIntoTheOpenPanelOrElseIntoAToast()
         {
+            AddPage("Weather", null);
             Start();
             Host.Key(KeyCode.Insert);
             AdminHammerApi.Status("Rain for Astrid");
             Assert.True(Shows("Rain for Astrid"));
+
+            // an add-on tab shows the line too, and it goes after 2.6 s
+            Click("Weather");
+            AdminHammerApi.Status("Rain for me");
+            Assert.True(Shows("Rain for me"));
+            Host.Frames(53);
+            Assert.False(Shows("Rain for me"));
 
             Host.Key(KeyCode.Insert);
             AdminHammerApi.Status("Rain stopped");
