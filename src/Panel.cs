@@ -744,19 +744,20 @@ namespace Elrivia.AdminHammer
       Place(l.rectTransform, x, y, w, h);
     }
 
-    /// <summary>Runs an action after a short delay, if the panel is still open.</summary>
+    /// <summary>Runs an action after a short delay, if the panel is still open on the same tab.</summary>
     void Later(Action a)
     {
-      // The panel is no MonoBehaviour, so the plugin hosts the coroutine. WaitForSeconds follows
-      // scaled time.
+      // The panel is no MonoBehaviour, so the plugin hosts the coroutine. Real time, as the
+      // status line's, so the wait ends while the game's time scale is zero.
       Plugin.Instance.StartCoroutine(After(0.6f, a));
     }
 
     IEnumerator After(float s, Action a)
     {
-      yield return new WaitForSeconds(s);
-      // Skipped if the panel was closed during the wait.
-      if (Open) a();
+      int tab = _tab;
+      yield return new WaitForSecondsRealtime(s);
+      // Skipped if the panel was closed or another tab opened during the wait.
+      if (Open && _tab == tab) a();
     }
   }
 }

@@ -266,6 +266,13 @@ namespace UnityEngine
         public WaitForSeconds(float seconds) { Seconds = seconds; }
     }
 
+    // the stand-in has no time scale, so real time runs as game time does
+    public sealed class WaitForSecondsRealtime : YieldInstruction
+    {
+        internal readonly float Seconds;
+        public WaitForSecondsRealtime(float seconds) { Seconds = seconds; }
+    }
+
     public sealed class Coroutine : YieldInstruction
     {
         internal MonoBehaviour Owner;
@@ -277,7 +284,8 @@ namespace UnityEngine
         internal bool Step()
         {
             if (!Routine.MoveNext()) return false;
-            WakeAt = Routine.Current is WaitForSeconds w ? Time.time + w.Seconds : 0f;
+            WakeAt = Routine.Current is WaitForSeconds w ? Time.time + w.Seconds
+                : Routine.Current is WaitForSecondsRealtime r ? Time.time + r.Seconds : 0f;
             Frame = Time.frameCount;
             return true;
         }

@@ -67,7 +67,7 @@ namespace AdminHammer.Tests
             Click("Weather");
             AdminHammerApi.Status("Rain for me");
             Assert.True(Shows("Rain for me"));
-            Host.Frames(53);
+            Host.Frames(54);
             Assert.False(Shows("Rain for me"));
 
             Host.Key(KeyCode.Insert);

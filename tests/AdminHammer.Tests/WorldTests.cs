@@ -57,6 +57,11 @@ namespace AdminHammer.Tests
             StandIn.Host.Frames(15);
             StandIn.Host.Click(toggle);
             Assert.DoesNotContain("nobuildcost", Keys);
+
+            // the delayed repaint keeps off a tab opened before it comes
+            Click("Creatures");
+            StandIn.Host.Frames(15);
+            Assert.True(Shows("Boar") && !Shows("Difficulty"));
         }
 
         [Fact]
