@@ -198,8 +198,8 @@ namespace Elrivia.AdminHammer
       ClosePopup();
       // Each step may be null, for example before ObjectDB exists. The header then has no icon and
       // the title starts at 18 instead of 54.
-      var panel = ObjectDB.instance?.GetItemPrefab("Elrivia_AdminHammer")?.GetComponent<ItemDrop>()?.m_itemData;
-      var icon = panel?.GetIcon();
+      var hammer = ObjectDB.instance?.GetItemPrefab(Hammer.Prefab)?.GetComponent<ItemDrop>()?.m_itemData;
+      var icon = hammer?.GetIcon();
       if (icon != null)
       {
         var brand = ElriviaLook.Img(_head, icon, Color.white, "Brand");
@@ -218,7 +218,7 @@ namespace Elrivia.AdminHammer
 
       for (int i = 0; i < tabs.Count; i++)
       {
-        int x_ = i; // Capture per iteration rather than the loop variable.
+        int index = i; // Capture per iteration rather than the loop variable.
         bool on = i == _tab;
         var pill = Box(_head, "Tab", NoColor, NoColor, 1);
         var tt = Text(pill.transform, tabs[i].text, "medium", 14f, on ? Color.white : C("dim"), 12f, 0f, 200f, Head, TextAlignmentOptions.MidlineLeft);
@@ -243,7 +243,7 @@ namespace Elrivia.AdminHammer
         }
         // Switching tabs drops the query, so the new tab opens on its category rather than on
         // search results.
-        On(pill, () => { _tab = x_; _query = ""; BuildTab(); });
+        On(pill, () => { _tab = index; _query = ""; BuildTab(); });
         x += w + 4f;
       }
 
@@ -414,17 +414,15 @@ namespace Elrivia.AdminHammer
       if (Ours == Tab.Creatures)
       {
         x -= SegW("1", "3", "5", "10");
-        float segx = x;
         // _count is only ever set from this same list, so the index is never -1.
-        Seg(_toolbar, segx, 14f, new[] { "1", "3", "5", "10" }, Array.IndexOf(new[] { 1, 3, 5, 10 }, _count),
-          i => { _count = new[] { 1, 3, 5, 10 }[i]; PaintToolbar(); PaintInspector(); }, false);
-        x = Label(_toolbar, "Count", segx) - 18f;
+        Seg(_toolbar, x, 14f, new[] { "1", "3", "5", "10" }, Array.IndexOf(new[] { 1, 3, 5, 10 }, _count),
+          i => { _count = new[] { 1, 3, 5, 10 }[i]; PaintToolbar(); PaintInspector(); });
+        x = Label(_toolbar, "Count", x) - 18f;
         x -= SegW("0★", "1★", "2★");
-        float startx = x;
-        Seg(_toolbar, startx, 14f, new[] { "0★", "1★", "2★" }, _stars,
-          i => { _stars = i; PaintToolbar(); PaintInspector(); }, false);
+        Seg(_toolbar, x, 14f, new[] { "0★", "1★", "2★" }, _stars,
+          i => { _stars = i; PaintToolbar(); PaintInspector(); });
         // The extra 38 is the switch's width.
-        x = Label(_toolbar, "Stars", startx) - 18f - 38f;
+        x = Label(_toolbar, "Stars", x) - 18f - 38f;
         Switch(_toolbar, x, 18f, _tamed, on => { _tamed = on; PaintToolbar(); PaintInspector(); });
         x = Label(_toolbar, "Tamed", x);
       }
@@ -436,13 +434,13 @@ namespace Elrivia.AdminHammer
         int[] values = { 1, 10, 50, 0 };
         x -= SegW(labels);
         Seg(_toolbar, x, 14f, labels, Array.IndexOf(values, _amount),
-          i => { _amount = values[i]; PaintToolbar(); PaintInspector(); }, false);
+          i => { _amount = values[i]; PaintToolbar(); PaintInspector(); });
         x = Label(_toolbar, "Amount", x) - 18f;
         // Only offered for items.
         string[] mode = { "Drop", "Place" };
         x -= SegW(mode);
         // The footer is repainted too, because its hints depend on _place.
-        Seg(_toolbar, x, 14f, mode, _place ? 1 : 0, i => { _place = i == 1; PaintToolbar(); PaintInspector(); PaintFoot(); }, false);
+        Seg(_toolbar, x, 14f, mode, _place ? 1 : 0, i => { _place = i == 1; PaintToolbar(); PaintInspector(); PaintFoot(); });
         x = Label(_toolbar, "Mode", x);
       }
 
@@ -534,7 +532,7 @@ namespace Elrivia.AdminHammer
         return;
       }
 
-      IconBox(_ins, e.Icon, e.Name, x, 18f, Head, 12);
+      IconBox(_ins, e.Icon, e.Name, x, 18f, 56f, 12);
       var name = Text(_ins, e.Name, "bold", 18f, Color.white, x + 68f, 20f, w - 68f, 28f, TextAlignmentOptions.MidlineLeft);
       name.overflowMode = TextOverflowModes.Ellipsis;
       Text(_ins, e.Prefab, "mono", 12f, C("mute"), x + 68f, 48f, w - 68f, 18f, TextAlignmentOptions.MidlineLeft);
@@ -553,7 +551,7 @@ namespace Elrivia.AdminHammer
           ? $"Spawns {_count} next to {_target}, facing them."
           : "Clicking a creature closes the panel and a ghost follows your aim. Left click places, the wheel turns it, right click comes back here.",
           12.5f, C("mute"), x, y, w, 70f);
-        Primary(_ins, _target.Length > 0 ? "Spawn next to " + _target : "Place where I aim", x, 469f, w, 42f, Act, true);
+        Primary(_ins, _target.Length > 0 ? "Spawn next to " + _target : "Place where I aim", x, 469f, w, 42f, Act);
       }
       else
       {
@@ -571,7 +569,7 @@ namespace Elrivia.AdminHammer
           ? "Clicking an item closes the panel and it follows your aim. Left click puts the stacks down there, right click comes back here."
           : "Spills out like a broken chest. Double click a tile to drop straight away.",
           12.5f, C("mute"), x, y, w, 60f);
-        Primary(_ins, placing ? $"Place {real} where I aim" : $"Drop {real}", x, 469f, w, 42f, Act, true);
+        Primary(_ins, placing ? $"Place {real} where I aim" : $"Drop {real}", x, 469f, w, 42f, Act);
       }
       Status(x, w);
     }
