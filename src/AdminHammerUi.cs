@@ -3,7 +3,6 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using J = Elrivia.ElriviaLook;
 
 namespace Elrivia.AdminHammer;
 
@@ -16,18 +15,18 @@ public static class AdminHammerUi
     public static readonly Color NoColor = new Color(0, 0, 0, 0);
 
     // ─── Geometry, fonts, surfaces: all Elrivia's. ────────────
-    public static Color C(string token) => J.C(token);
-    public static RectTransform Node(Transform parent, string name) => J.Node(parent, name);
-    public static RectTransform Place(RectTransform r, float x, float y, float w, float h) => J.Place(r, x, y, w, h);
-    public static RectTransform Fill(RectTransform r, float inset = 0) => J.Fill(r, inset);
-    public static Image Box(Transform parent, string name, Color fill, Color line, int radius) => J.Box(parent, name, fill, line, radius);
-    public static RectTransform Scroll(Transform parent, string name, float x, float y, float w, float h) => J.Scroll(parent, name, x, y, w, h);
-    public static TMP_InputField Search(Transform parent, string placeholder, float x, float y, float w, Action<string> changed) => J.Field(parent, placeholder, x, y, w, changed);
-    public static void Clear(Transform t) => J.Clear(t);
+    public static Color C(string token) => ElriviaLook.C(token);
+    public static RectTransform Node(Transform parent, string name) => ElriviaLook.Node(parent, name);
+    public static RectTransform Place(RectTransform r, float x, float y, float w, float h) => ElriviaLook.Place(r, x, y, w, h);
+    public static RectTransform Fill(RectTransform r, float inset = 0) => ElriviaLook.Fill(r, inset);
+    public static Image Box(Transform parent, string name, Color fill, Color line, int radius) => ElriviaLook.Box(parent, name, fill, line, radius);
+    public static RectTransform Scroll(Transform parent, string name, float x, float y, float w, float h) => ElriviaLook.Scroll(parent, name, x, y, w, h);
+    public static TMP_InputField Search(Transform parent, string placeholder, float x, float y, float w, Action<string> changed) => ElriviaLook.Field(parent, placeholder, x, y, w, changed);
+    public static void Clear(Transform t) => ElriviaLook.Clear(t);
 
     public static TextMeshProUGUI Text(Transform parent, string s, string font, float size, Color c, float x, float y, float w, float h, TextAlignmentOptions align = TextAlignmentOptions.Left)
     {
-        var t = J.Text(parent, s, font, size, c, align);
+        var t = ElriviaLook.Text(parent, s, font, size, c, align);
         Place(t.rectTransform, x, y, w, h);
         return t;
     }
@@ -43,7 +42,7 @@ public static class AdminHammerUi
         return t;
     }
 
-    public static float Width(TMP_Text t) => J.Width(t);
+    public static float Width(TMP_Text t) => ElriviaLook.Width(t);
 
     // ─── Icons ───────────────────────────────────────────────
 
@@ -57,7 +56,7 @@ public static class AdminHammerUi
         Place(box.rectTransform, x, y, size, size);
         if (icon != null)
         {
-            var img = J.Img(box.transform, icon, Color.white, "Icon");
+            var img = ElriviaLook.Img(box.transform, icon, Color.white, "Icon");
             img.preserveAspect = true;
             Fill(img.rectTransform, size * .12f);
         }
@@ -140,7 +139,7 @@ public static class AdminHammerUi
         var bg = kind == "boss" ? C("emberSoft") : kind == "on" ? C("accentSoft") : C("raised2");
         // The ∞ tag uses a larger bold face while other tags use small mono. Text is made before
         // the box so the pill width can follow it.
-        var t = J.Text(tile, text, kind == "inf" ? "bold" : "mono", kind == "inf" ? 12 : 9, fg, TextAlignmentOptions.Center);
+        var t = ElriviaLook.Text(tile, text, kind == "inf" ? "bold" : "mono", kind == "inf" ? 12 : 9, fg, TextAlignmentOptions.Center);
         var pad = Width(t) + 8;
         // The ∞ rides lower: its glyph has an empty top half that would
         // otherwise make it read as floating above the pill.
@@ -168,7 +167,7 @@ public static class AdminHammerUi
             var active = i == on;
             // The label is built without a parent so its width can be measured first; the pill is
             // sized from that width and the label is moved in afterwards.
-            var lab = J.Text(null, labels[i], "medium", 13,
+            var lab = ElriviaLook.Text(null, labels[i], "medium", 13,
                 active ? (quiet ? new Color(.07f, .07f, .07f) : Ink) : C("dim"), TextAlignmentOptions.Center);
             // Pills are at least 32 wide, otherwise text width plus 10 each side. Labels 40 and 60
             // wide give pills 60 and 80, so the track is 2+60+2+80+2 = 146.
@@ -222,7 +221,7 @@ public static class AdminHammerUi
     }
 
     /// The detail list's definition rows.
-    public static float Meta(Transform parent, float x, float y, float w, params (string a, string b)[] rows)
+    public static float Meta(Transform parent, float x, float y, float w, params (string key, string value)[] rows)
     {
         var at = y;
         foreach (var (k, v) in rows)
@@ -242,7 +241,7 @@ public static class AdminHammerUi
     /// ends, so caps flow into the footer hint.
     public static float Key(Transform parent, string key, string what, float x, float h)
     {
-        var k = J.Text(null, key, "mono", 11, C("dim"), TextAlignmentOptions.Center);
+        var k = ElriviaLook.Text(null, key, "mono", 11, C("dim"), TextAlignmentOptions.Center);
         var pad = Width(k) + 12;
         var cap = Box(parent, "Key", C("raised2"), C("glassLine"), 5);
         cap.raycastTarget = false;

@@ -14,13 +14,13 @@ namespace Elrivia
         private const string Guid = "elrivia.ui";
 
         private static System.Type _look;
-        private static System.Reflection.Assembly _from;
+        private static Assembly _from;
         private static TMP_FontAsset _valheim;
 
         // reflect instead of a hard dependency: plugins ship separately and Elrivia may be absent or another version
         private static System.Type Look()
         {
-            if (!Chainloader.PluginInfos.TryGetValue(Guid, out var info) || (Object)info.Instance == (Object)null) return null;
+            if (!Chainloader.PluginInfos.TryGetValue(Guid, out var info) || info.Instance == null) return null;
             var asm = info.Instance.GetType().Assembly;
             // the type is cached per assembly, so a reloaded or replaced plugin instance gets its
             // type looked up again instead of reusing a stale one
