@@ -86,20 +86,20 @@ internal static class Modifiers
         Sliders.Add(MakeSlider("Combat", 2,
             ("Very easy", new[] { "playerdamage 125", "enemydamage 50", "enemyspeedsize 90" }),
             ("Easy", new[] { "playerdamage 110", "enemydamage 75", "enemyspeedsize 95" }),
-            ("Normal", System.Array.Empty<string>()),
+            ("Normal", Array.Empty<string>()),
             ("Hard", new[] { "playerdamage 85", "enemydamage 150", "enemyspeedsize 110", "enemyleveluprate 120" }),
             ("Very hard", new[] { "playerdamage 70", "enemydamage 200", "enemyspeedsize 120", "enemyleveluprate 140" })));
         Sliders.Add(MakeSlider("Death penalty", 3,
             ("Casual", new[] { "deathkeepequip", "SkillReductionRate 15" }),
             ("Very easy", new[] { "SkillReductionRate 15" }),
             ("Easy", new[] { "SkillReductionRate 50" }),
-            ("Normal", System.Array.Empty<string>()),
+            ("Normal", Array.Empty<string>()),
             ("Hard", new[] { "DeathDeleteUnequipped", "SkillReductionRate 150" }),
             ("Hardcore", new[] { "deathdeleteitems", "deathskillsreset" })));
         Sliders.Add(MakeSlider("Resources", 2,
             ("x 0.5", new[] { "resourcerate 50" }),
             ("x 0.75", new[] { "resourcerate 75" }),
-            ("Normal", System.Array.Empty<string>()),
+            ("Normal", Array.Empty<string>()),
             ("x 1.5", new[] { "resourcerate 150" }),
             ("x 2", new[] { "resourcerate 200" }),
             ("x 3", new[] { "resourcerate 300" })));
@@ -107,12 +107,12 @@ internal static class Modifiers
             ("None", new[] { "eventrate 0" }),
             ("Much less", new[] { "eventrate 200" }),
             ("Less", new[] { "eventrate 150" }),
-            ("Normal", System.Array.Empty<string>()),
+            ("Normal", Array.Empty<string>()),
             ("More", new[] { "eventrate 60" }),
             ("Much more", new[] { "eventrate 30" })));
         Sliders.Add(MakeSlider("Portals", 1,
             ("Teleport all", new[] { "teleportall" }),
-            ("Normal", System.Array.Empty<string>()),
+            ("Normal", Array.Empty<string>()),
             ("No boss portals", new[] { "nobossportals" }),
             ("No portals", new[] { "noportals" })));
         // Plain on/off keys with no tooltips.

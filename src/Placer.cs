@@ -57,7 +57,7 @@ namespace Elrivia.AdminHammer
             _yaw = Player.m_localPlayer != null ? Player.m_localPlayer.transform.eulerAngles.y + 180f : 0f;
             _mask = LayerMask.GetMask("Default", "static_solid", "Default_small", "piece", "terrain", "vehicle");
             _ghost = Ghost(asset);
-            Hint("Placing " + (Localization.instance.Localize(asset.GetComponent<Character>()?.m_name ?? prefab)) + " - click to place, right click for the menu");
+            Hint("Placing " + Localization.instance.Localize(asset.GetComponent<Character>()?.m_name ?? prefab) + " - click to place, right click for the menu");
             return true;
         }
 

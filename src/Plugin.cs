@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using BepInEx;
 using BepInEx.Configuration;
 using HarmonyLib;
@@ -88,7 +89,7 @@ namespace Elrivia.AdminHammer
             _harmony.PatchAll(typeof(Plugin).Assembly);
 
             Hammer.Register();
-            if (!System.Linq.Enumerable.Any(CommandManager.Instance.CustomCommands, c => c.Name == "adminhammer"))
+            if (!CommandManager.Instance.CustomCommands.Any(c => c.Name == "adminhammer"))
             {
                 CommandManager.Instance.AddConsoleCommand(new HammerCommand());
             }
