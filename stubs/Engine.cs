@@ -260,12 +260,6 @@ namespace UnityEngine
 
     public class YieldInstruction { }
 
-    public sealed class WaitForSeconds : YieldInstruction
-    {
-        internal readonly float Seconds;
-        public WaitForSeconds(float seconds) { Seconds = seconds; }
-    }
-
     // the stand-in has no time scale, so real time runs as game time does
     public sealed class WaitForSecondsRealtime : YieldInstruction
     {
@@ -284,8 +278,7 @@ namespace UnityEngine
         internal bool Step()
         {
             if (!Routine.MoveNext()) return false;
-            WakeAt = Routine.Current is WaitForSeconds w ? Time.time + w.Seconds
-                : Routine.Current is WaitForSecondsRealtime r ? Time.time + r.Seconds : 0f;
+            WakeAt = Routine.Current is WaitForSecondsRealtime r ? Time.time + r.Seconds : 0f;
             Frame = Time.frameCount;
             return true;
         }
